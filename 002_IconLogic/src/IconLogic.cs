@@ -21,11 +21,12 @@ namespace IconLogic
             TRAIT_FLAG_LOCK = (1 << 2)
         }
 
-        /// <summary>
-        /// The same character is the LIKE wildcard and the ESCAPE character in
-        /// descendentItemOfStatusCommand.
-        /// </summary>
         private const char DBWildcardChar = '%'; // Required by client because item_status.path is persisted to DB file
+        /// <summary>
+        /// The ESCAPE character in descendentItemOfStatusCommand. It differs from the wildcard,
+        /// which SQLite would otherwise no longer treat as one.
+        /// </summary>
+        private const char DBEscapeChar = '\\';
         private const string ItemStatusDB = "item_status.db"; // Required by client because item_status.path is persisted to DB file
         internal const string ItemStatusTableName =	"item_status"; // Required by client because item_status.path is persisted to DB file
         internal const string ItemStatusConfigurationTableName = "item_status_configuration"; // Required by client because item_status.path is persisted to DB file
@@ -212,7 +213,7 @@ namespace IconLogic
                 this.descendentItemOfStatusCommand.Parameters.Add(new SQLiteParameter("@status"));
                 this.descendentItemOfStatusCommand.CommandText = "SELECT item_status.path " +
                                                                  "FROM item_status " +
-                                                                 "WHERE item_status.path LIKE @match_string ESCAPE '" + DBWildcardChar + "' " +
+                                                                 "WHERE item_status.path LIKE @match_string ESCAPE '" + DBEscapeChar + "' " +
                                                                  "AND item_status.status == @status" +
                                                                  " LIMIT 1";
 
@@ -655,7 +656,7 @@ namespace IconLogic
                     this.wrapDirectory.Exists(fullPath))
                 {
                     // Fix Path To Escape Wildcard Characters
-                    dbPath = dbPath.Replace( DBWildcardChar.ToString(), DBWildcardChar.ToString() + DBWildcardChar.ToString());
+                    dbPath = dbPath.Replace( DBWildcardChar.ToString(), DBEscapeChar.ToString() + DBWildcardChar.ToString());
 
                     // Search for all paths where item status is not synced.
                     // If those are found, block to find them.
@@ -699,11 +700,11 @@ namespace IconLogic
             {
                 return DisplayIcon.PROBLEM;
             }
-            else if (this.dbVersion >= DataBaseVersion.V2_EXCLUSIONS_AND_PROBLEMS && lockOwner == LockOwner.SELF)
+            else if (this.dbVersion >= DataBaseVersion.ALLOW_LOCK_OWNER && lockOwner == LockOwner.SELF)
             {
                 return DisplayIcon.LOCKED;
             }
-            else if (this.dbVersion >= DataBaseVersion.V2_EXCLUSIONS_AND_PROBLEMS && lockOwner == LockOwner.OTHER)
+            else if (this.dbVersion >= DataBaseVersion.ALLOW_LOCK_OWNER && lockOwner == LockOwner.OTHER)
             {
                 return DisplayIcon.LOCKED_BY_OTHER;
             }

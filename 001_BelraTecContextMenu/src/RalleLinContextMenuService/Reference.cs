@@ -172,3 +172,22 @@ namespace BelraTec.ContextMenu.RalleLinContextMenuService {
         }
     }
 }
+
+namespace BelraTec.ContextMenu.RalleLinContextMenuService {
+    
+    
+    /// <summary>
+    /// ContextMenuService returns the sync menu for the selected paths and performs the action
+    /// that the user picked from it.
+    /// </summary>
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [global::System.ServiceModel.ServiceContractAttribute(ConfigurationName="RalleLinContextMenuService.IContextMenuService")]
+    public interface IContextMenuService {
+        
+        [global::System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IContextMenuService/GetSyncRootMenuItem", ReplyAction="http://tempuri.org/IContextMenuService/GetSyncRootMenuItemResponse")]
+        BelraTec.ContextMenu.RalleLinContextMenuService.RootMenuItem GetSyncRootMenuItem(System.Collections.Generic.List<string> paths);
+        
+        [global::System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IContextMenuService/PerformSyncMenuItem", ReplyAction="http://tempuri.org/IContextMenuService/PerformSyncMenuItemResponse")]
+        void PerformSyncMenuItem(System.Collections.Generic.List<string> paths, string actionId);
+    }
+}

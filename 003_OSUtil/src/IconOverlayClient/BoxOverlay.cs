@@ -17,6 +17,7 @@ using Microsoft.Win32;
 using IconOverlayClient.RalleLinIconOverlayService;
 using OSUtil;
 using SharpShell.Attributes;
+using SharpShell.Interop;
 using SharpShell.ServerRegistration;
 using SharpShell.SharpIconOverlayHandler;
 
@@ -108,6 +109,7 @@ namespace IconOverlayClient
         protected string OverlayName { get { return _overlayName; } }
         protected Icon DefaultIcon { get { return _defaultIcon; } }
         private static object _IconOverlayServiceClientCreationLock = new object();
+        private static object _IconOverlayInfoCacheLock = new object();
         private object _IconOverlayRootPathLock = new object();
 
         /// <summary>
@@ -151,6 +153,58 @@ namespace IconOverlayClient
         {
             // Every overlay reports the same priority, 0.
             return 0;
+        }
+
+        /// <summary>
+        /// Explorer asks every handler about the same path in turn, so the service's answer for the
+        /// last path asked is kept in _path and _info and shared by all of them.
+        /// </summary>
+        protected override bool CanShowOverlay(string path, FILE_ATTRIBUTE attributes)
+        {
+            // Without a known root, or outside it, the service is not asked.
+            string syncRoot = GetSyncAppRootDirectory();
+            if (syncRoot == null || !OSUtil.OSUtil.IsItemSyncableMinimal(path, syncRoot, logger.Info))
+            {
+                return false;
+            }
+
+            IconOverlayInfo info = null;
+            lock (_IconOverlayInfoCacheLock)
+            {
+                if (path == _path)
+                {
+                    info = _info;
+                    _cacheHits++;
+                }
+            }
+
+            if (info == null)
+            {
+                CreateClient();
+                IconOverlayServiceClient client = _client;
+                try
+                {
+                    info = client.GetSyncIconOverlayInfo(path);
+                }
+                catch (Exception e)
+                {
+                    // Aborting leaves the client Closed, so the next CreateClient makes a new one.
+                    logger.Info("Exception raised asking the overlay service about " + path + ": " + e.ToString());
+                    if (client != null)
+                    {
+                        client.Abort();
+                    }
+                    return false;
+                }
+
+                lock (_IconOverlayInfoCacheLock)
+                {
+                    _path = path;
+                    _info = info;
+                }
+            }
+
+            return info != null && info.IconToShow == OverlayIcon;
         }
 
         /// <summary>

@@ -53,3 +53,56 @@ namespace IconOverlayClient.RalleLinIconOverlayService {
         IconOverlayClient.RalleLinIconOverlayService.IconOverlayInfo GetSyncIconOverlayInfo(string path);
     }
 }
+
+namespace IconOverlayClient.RalleLinIconOverlayService {
+    using System.Runtime.Serialization;
+    
+    
+    /// <summary>
+    /// IconOverlayInfo carries the overlay that the service chose for the requested path.
+    /// </summary>
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="IconOverlayInfo", Namespace="http://schemas.datacontract.org/2004/07/SyncIconOverlayService")]
+    [System.SerializableAttribute()]
+    public class IconOverlayInfo : object, System.Runtime.Serialization.IExtensibleDataObject, System.ComponentModel.INotifyPropertyChanged {
+        
+        [System.NonSerializedAttribute()]
+        private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
+        
+        [System.Runtime.Serialization.OptionalFieldAttribute()]
+        private IconOverlayClient.RalleLinIconOverlayService.SyncIconOverlayIcon IconToShowField;
+        
+        [global::System.ComponentModel.BrowsableAttribute(false)]
+        public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
+            get {
+                return this.extensionDataField;
+            }
+            set {
+                this.extensionDataField = value;
+            }
+        }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public IconOverlayClient.RalleLinIconOverlayService.SyncIconOverlayIcon IconToShow {
+            get {
+                return this.IconToShowField;
+            }
+            set {
+                if ((this.IconToShowField.Equals(value) != true)) {
+                    this.IconToShowField = value;
+                    this.RaisePropertyChanged("IconToShow");
+                }
+            }
+        }
+        
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+        
+        protected void RaisePropertyChanged(string propertyName) {
+            System.ComponentModel.PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
+            if ((propertyChanged != null)) {
+                propertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}
