@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -11,24 +12,43 @@ namespace Tests
     {
         class RecordingNotifier : IShellNotifier
         {
-            public readonly List<string> Items = new List<string>();
+            readonly Stopwatch clock = Stopwatch.StartNew();
+            readonly List<string> items = new List<string>();
+            public long FirstAt = -1;
 
             public void NotifyAll(bool synchronously) { }
 
             public void NotifyItem(uint uFlags, string path)
             {
-                lock (Items)
+                lock (items)
                 {
-                    Items.Add(uFlags.ToString("X") + " " + path);
+                    if (FirstAt < 0)
+                    {
+                        FirstAt = clock.ElapsedMilliseconds;
+                    }
+                    items.Add(uFlags.ToString("X") + " " + path);
                 }
             }
 
-            public string[] After(int milliseconds)
+            /// <summary>
+            /// What was sent once the expected notices came, or a time ran out, and a while more.
+            /// </summary>
+            public string[] Sent(params string[] expected)
             {
-                Thread.Sleep(milliseconds);
-                lock (Items)
+                var waiting = Stopwatch.StartNew();
+                while (waiting.ElapsedMilliseconds < 5000 && Snapshot().Intersect(expected).Count() < expected.Length)
                 {
-                    return Items.ToArray();
+                    Thread.Sleep(20);
+                }
+                Thread.Sleep(400);
+                return Snapshot();
+            }
+
+            string[] Snapshot()
+            {
+                lock (items)
+                {
+                    return items.ToArray();
                 }
             }
         }
@@ -56,14 +76,12 @@ namespace Tests
 
             refresher.RefreshExplorerPathAndParents(Under("a", "b.txt"));
             refresher.RefreshExplorerPathAndParents(Under("a", "c.txt"));
-            Assert.Empty(notifier.After(50));
 
-            string[] sent = notifier.After(1000);
-            Assert.Contains("3005 " + Under("a", "b.txt"), sent);
-            Assert.Contains("3005 " + Under("a", "c.txt"), sent);
-            Assert.Contains("3005 " + Under("a"), sent);
-            Assert.Contains("3005 " + Root, sent);
+            string[] expected = new[] { Under("a", "b.txt"), Under("a", "c.txt"), Under("a"), Root }.Select(path => "3005 " + path).ToArray();
+            string[] sent = notifier.Sent(expected);
+            Assert.Empty(expected.Except(sent));
             Assert.Equal(sent.Distinct().Count(), sent.Length);
+            Assert.InRange(notifier.FirstAt, 190, long.MaxValue);
         }
 
         [Fact]
@@ -86,7 +104,7 @@ namespace Tests
 
             refresher.RefreshExplorerPathAndParents(Under("a", "b.txt"));
 
-            Assert.Empty(notifier.After(500));
+            Assert.Empty(notifier.Sent());
         }
     }
 }

@@ -18,10 +18,11 @@ namespace SyncApp
             host.AddServiceEndpoint(typeof(IIconOverlayService), new NetNamedPipeBinding(NetNamedPipeSecurityMode.Transport), EndpointAddress);
             host.Open();
 
+            // The service configures logging, so it comes before IconLogic, which logs too.
+            IconOverlayService service = new IconOverlayService();
             IconLogic.IconLogic logic = new IconLogic.IconLogic();
             logic.Refresh();
 
-            IconOverlayService service = new IconOverlayService();
             service.SetGetSyncIconOverlayInfoCallback(path => new IconOverlayInfo() { IconToShow = IconFor(logic, path) });
             service.SetLogCallback(message => Console.WriteLine("log: " + message));
             service.Log("hosting the overlay service at " + EndpointAddress);
