@@ -41,8 +41,16 @@ namespace Tests
             Directory.CreateDirectory(Root);
             if (schema)
             {
-                Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "item_status.sql")));
+                CreateTables();
             }
+        }
+
+        /// <summary>
+        /// Runs 002's schema, copied beside the tests.
+        /// </summary>
+        public void CreateTables()
+        {
+            Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "item_status.sql")));
         }
 
         public void Exec(string sql, params object[] values)
@@ -248,7 +256,7 @@ namespace Tests
                 Assert.Null(logic.sqlConnection);
                 Assert.Empty(db.Refresher.Calls);
 
-                db.Exec(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "item_status.sql")));
+                db.CreateTables();
                 db.SetRoot(db.Root);
                 db.Row("a.txt", 1, 0, 1);
                 logic.Refresh();
