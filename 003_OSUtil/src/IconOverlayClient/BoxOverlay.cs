@@ -156,8 +156,10 @@ namespace IconOverlayClient
         }
 
         /// <summary>
-        /// Explorer asks every handler about the same path in turn, so the service's answer for the
-        /// last path asked is kept in _path and _info and shared by all of them.
+        /// Explorer asks every handler about the same path in turn, so the service's answer for a
+        /// path is kept in _path and _info and shared by one such round: the handler that asked the
+        /// service, then at most _numOverlays - 1 further handlers, counted in _cacheHits. The next
+        /// question, even about the same path, asks the service again.
         /// </summary>
         protected override bool CanShowOverlay(string path, FILE_ATTRIBUTE attributes)
         {
@@ -171,7 +173,7 @@ namespace IconOverlayClient
             IconOverlayInfo info = null;
             lock (_IconOverlayInfoCacheLock)
             {
-                if (path == _path)
+                if (path == _path && _cacheHits < _numOverlays - 1)
                 {
                     info = _info;
                     _cacheHits++;
@@ -201,6 +203,7 @@ namespace IconOverlayClient
                 {
                     _path = path;
                     _info = info;
+                    _cacheHits = 0;
                 }
             }
 
