@@ -214,7 +214,7 @@ namespace Tests
         }
 
         [Fact]
-        public void RemovingTheDatabaseTurnsTheIconsOff()
+        public void RemovingTheDatabaseTurnsTheIconsOffUntilItReturns()
         {
             using (var db = new ItemStatusDb())
             {
@@ -228,6 +228,13 @@ namespace Tests
 
                 Assert.Equal("", Shown(logic, db.Full("a.txt")));
                 Assert.Equal("", Shown(logic, db.Root));
+
+                db.CreateTables();
+                db.SetRoot(db.Root);
+                db.Row("a.txt", 2, 0, 1);
+                logic.Refresh();
+
+                Assert.Equal("problem", Shown(logic, db.Full("a.txt")));
             }
         }
 

@@ -51,7 +51,8 @@ namespace IconLogic
 
         private string syncRootSysPath = "";
         /// <summary>
-        /// -1 makes the first sys info row always count as a change.
+        /// -1 makes the first sys info row always count as a change. Closing the database sets it
+        /// back, so the root is read again when the file returns.
         /// </summary>
         private int syncDirVersion = -1;
         /// <summary>
@@ -441,6 +442,7 @@ namespace IconLogic
                     this.sqlConnection = null;
                 }
                 this.syncRootSysPath = "";
+                this.syncDirVersion = -1;
             }
         }
 

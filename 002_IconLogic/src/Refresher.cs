@@ -12,6 +12,10 @@ namespace IconLogic
     public class Refresher : IRefresher
     {
         internal ArrayList refreshList;
+        /// <summary>
+        /// Guards refreshList, which RefreshElapsed replaces, so every thread locks the same object.
+        /// </summary>
+        readonly object refreshLock = new object();
         internal IShellNotifier notifier;
         string syncDirSysPath = "";
         int refreshDelayInMS = 200;
@@ -60,7 +64,7 @@ namespace IconLogic
 
         public bool RefreshExplorerPath(string sysPath)
         {
-            lock (refreshList)
+            lock (refreshLock)
             {
                 // The list is kept sorted so BinarySearch can find duplicates. A duplicate returns
                 // false, which stops the parent walk.
@@ -87,7 +91,7 @@ namespace IconLogic
         private void RefreshElapsed(object sender, ElapsedEventArgs e)
         {
             ArrayList list;
-            lock (refreshList)
+            lock (refreshLock)
             {
                 // The list is swapped while the lock is held, and notices are sent outside it. The
                 // next path then starts a new batch.
