@@ -16,10 +16,10 @@ namespace Tests
     public class LogPruningTests
     {
         /// <summary>
-        /// Old and new .log files of an appender keeping three days, beside an old one of another
-        /// name; prune runs Log4NetUtil, and the files left are returned.
+        /// Old and new .log files of an appender keeping the given backups as days, beside an old
+        /// one of another name; prune runs Log4NetUtil, and the files left are returned.
         /// </summary>
-        static string[] Prune(RollingFileAppender.RollingMode rollingStyle, Action prune)
+        static string[] Prune(RollingFileAppender.RollingMode rollingStyle, int backups, Action prune)
         {
             string folder = Path.Combine(Path.GetTempPath(), "logs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -33,7 +33,7 @@ namespace Tests
                     DatePattern = "yyyyMMdd",
                     StaticLogFileName = false,
                     PreserveLogFileNameExtension = true,
-                    MaxSizeRollBackups = 3,
+                    MaxSizeRollBackups = backups,
                     Layout = new SimpleLayout()
                 };
                 appender.ActivateOptions();
@@ -55,6 +55,7 @@ namespace Tests
         }
 
         static readonly string[] Kept = { "app_20200102.log", "app_" + DateTime.Now.ToString("yyyyMMdd") + ".log", "other_20200101.log" };
+        static readonly string[] All = new[] { "app_20200101.log" }.Concat(Kept).ToArray();
 
         static void Write(string folder, string name, int daysOld)
         {
@@ -66,7 +67,7 @@ namespace Tests
         [Fact]
         public void OverlayClientPrunesACompositeAppendersOldLogs()
         {
-            string[] left = Prune(RollingFileAppender.RollingMode.Composite, OverlayClient::OSUtil.Log4NetUtil.RemoveOldLog4NetLogs);
+            string[] left = Prune(RollingFileAppender.RollingMode.Composite, 3, OverlayClient::OSUtil.Log4NetUtil.RemoveOldLog4NetLogs);
 
             Assert.Equal(Kept, left.OrderBy(name => name));
         }
@@ -74,9 +75,16 @@ namespace Tests
         [Fact]
         public void OverlayServicePrunesADateAppendersOldLogs()
         {
-            string[] left = Prune(RollingFileAppender.RollingMode.Date, OverlayService::OSUtil.Log4NetUtil.RemoveOldLog4NetLogs);
+            string[] left = Prune(RollingFileAppender.RollingMode.Date, 3, OverlayService::OSUtil.Log4NetUtil.RemoveOldLog4NetLogs);
 
             Assert.Equal(Kept, left.OrderBy(name => name));
+        }
+
+        [Fact]
+        public void NoOrUnlimitedBackupsKeepEveryLog()
+        {
+            Assert.Equal(All, Prune(RollingFileAppender.RollingMode.Composite, 0, OverlayClient::OSUtil.Log4NetUtil.RemoveOldLog4NetLogs).OrderBy(name => name));
+            Assert.Equal(All, Prune(RollingFileAppender.RollingMode.Date, -1, OverlayService::OSUtil.Log4NetUtil.RemoveOldLog4NetLogs).OrderBy(name => name));
         }
     }
 }

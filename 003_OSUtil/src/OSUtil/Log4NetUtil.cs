@@ -19,9 +19,10 @@ namespace OSUtil
                     if (appender != null && appender.GetType() == typeof(RollingFileAppender))
                     {
                         RollingFileAppender fileAppender = appender as RollingFileAppender;
-                        // Only Composite-rolled appenders with a file set are pruned; the
-                        // size-backup count is read as a number of days.
-                        if (fileAppender.RollingStyle == RollingFileAppender.RollingMode.Composite && fileAppender.File != null)
+                        // Only Composite-rolled appenders with a file set are pruned; a positive
+                        // size-backup count is read as a number of days. 0 (the default) and -1
+                        // (unlimited) keep every file.
+                        if (fileAppender.RollingStyle == RollingFileAppender.RollingMode.Composite && fileAppender.File != null && fileAppender.MaxSizeRollBackups > 0)
                         {
                             // If we do not remove the date in the current log file name, we will never remove the current log file
                             string logFileName = fileAppender.File;
@@ -61,7 +62,7 @@ namespace OSUtil
             foreach (FileInfo file in logFiles)
             {
                 // Files matching the prefix and last written more than daysBack days ago are
-                // deleted; with 0, anything older than now qualifies.
+                // deleted.
                 if (file.Name.StartsWith(logPrefix) && file.LastWriteTime < daysAgo)
                 {
                     try

@@ -31,8 +31,9 @@ namespace OSUtil
                     {
                         RollingFileAppender rfa = appender as RollingFileAppender;
 
-                        // We expect a rolling date appender since we put the date in the pattern
-                        if (rfa.RollingStyle == RollingFileAppender.RollingMode.Date && rfa.File != null)
+                        // We expect a rolling date appender since we put the date in the pattern.
+                        // 0 (the default) and -1 (unlimited) backups keep every file.
+                        if (rfa.RollingStyle == RollingFileAppender.RollingMode.Date && rfa.File != null && rfa.MaxSizeRollBackups > 0)
                         {
                             String currLogFile = rfa.File;
                             // Today's date formatted with the appender's pattern, used to strip
@@ -70,8 +71,6 @@ namespace OSUtil
                 return;
             }
 
-            // A daysBack of zero makes every matching file older than now eligible, including the
-            // current log.
             DateTime expired = DateTime.Now.AddDays(-daysBack);
             foreach (FileInfo logFile in logFiles)
             {
