@@ -21,7 +21,7 @@ namespace BelraTec.ContextMenu
 
     public class GardaRixClient : SharpContextMenu
     {
-        private object _ContextMenuServiceClientCreationLock = new object();
+        private static object _ContextMenuServiceClientCreationLock = new object();
         private const string _endpointAddress = @"net.pipe://localhost/RalleLinContextMenuService/service/";
 
         private RootMenuItem _root;
@@ -79,9 +79,10 @@ namespace BelraTec.ContextMenu
                 try
                 {
                     // A missing or unreadable icon is only logged, and the item is still added
-                    // without an image.
+                    // without an image. The item gets a copy, so the icon file is not kept open.
                     if (boxItem.IconPath != null)
-                        formsItem.Image = new System.Drawing.Bitmap(boxItem.IconPath);
+                        using (System.Drawing.Bitmap icon = new System.Drawing.Bitmap(boxItem.IconPath))
+                            formsItem.Image = new System.Drawing.Bitmap(icon);
                 } 
                 catch
                 {
