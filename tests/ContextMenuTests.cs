@@ -15,7 +15,7 @@ namespace Tests
         {
             public readonly List<string> Performed = new List<string>();
 
-            public ToolStripItemCollection Build(List<SolmeTro> items)
+            public ToolStripItemCollection Build(List<SyncMenuItem> items)
             {
                 var strip = new ContextMenuStrip();
                 CreateMenu(items, strip.Items);
@@ -43,15 +43,15 @@ namespace Tests
         public void TheServicesItemsBecomeTheMenu()
         {
             var menu = new MenuUnderTest();
-            var items = menu.Build(new List<SolmeTro>
+            var items = menu.Build(new List<SyncMenuItem>
             {
-                new SolmeTro { DisplayName = "Share", Enabled = true, Checked = true, ActionId = "share", IconPath = "/no/such/icon.png", Children = new List<SolmeTro>() },
-                new SolmeTro { DisplayName = "---", ActionId = "ignored", Children = new List<SolmeTro>() },
-                new SolmeTro
+                new SyncMenuItem { DisplayName = "Share", Enabled = true, Checked = true, ActionId = "share", IconPath = "/no/such/icon.png", Children = new List<SyncMenuItem>() },
+                new SyncMenuItem { DisplayName = "---", ActionId = "ignored", Children = new List<SyncMenuItem>() },
+                new SyncMenuItem
                 {
-                    DisplayName = "More", Enabled = false, Children = new List<SolmeTro>
+                    DisplayName = "More", Enabled = false, Children = new List<SyncMenuItem>
                     {
-                        new SolmeTro { DisplayName = "History", Enabled = true, ActionId = "history", Children = new List<SolmeTro>() }
+                        new SyncMenuItem { DisplayName = "History", Enabled = true, ActionId = "history", Children = new List<SyncMenuItem>() }
                     }
                 }
             });

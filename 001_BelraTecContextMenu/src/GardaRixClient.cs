@@ -58,9 +58,9 @@ namespace BelraTec.ContextMenu
             return contextMenuStrip;
         }
 
-        protected virtual void CreateMenu(List<SolmeTro> boxItems, ToolStripItemCollection toolStripItemCollection)
+        protected virtual void CreateMenu(List<SyncMenuItem> boxItems, ToolStripItemCollection toolStripItemCollection)
         {
-            foreach (SolmeTro boxItem in boxItems)
+            foreach (SyncMenuItem boxItem in boxItems)
             {
                 // A "---" entry becomes a separator. Its action, icon and children are not used.
                 if (boxItem.DisplayName == "---")
@@ -184,7 +184,7 @@ namespace BelraTec.ContextMenu
             }
         }
 
-        protected virtual void RegisterItemClick(SolmeTro boxItem, ToolStripMenuItem formsItem) 
+        protected virtual void RegisterItemClick(SyncMenuItem boxItem, ToolStripMenuItem formsItem) 
         {
             if (boxItem.ActionId != null)
             {

@@ -12,7 +12,7 @@ namespace BelraTec.ContextMenu.RalleLinContextMenuService {
         private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
-        private System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SolmeTro> MenuItemsField;
+        private System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SyncMenuItem> MenuItemsField;
         
         [global::System.ComponentModel.BrowsableAttribute(false)]
         public System.Runtime.Serialization.ExtensionDataObject ExtensionData {
@@ -25,7 +25,7 @@ namespace BelraTec.ContextMenu.RalleLinContextMenuService {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SolmeTro> MenuItems {
+        public System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SyncMenuItem> MenuItems {
             get {
                 return this.MenuItemsField;
             }
@@ -51,7 +51,7 @@ namespace BelraTec.ContextMenu.RalleLinContextMenuService {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
     [System.Runtime.Serialization.DataContractAttribute(Name="SolmeTro", Namespace="http://schemas.datacontract.org/2004/07/SyncContextMenuService")]
     [System.SerializableAttribute()]
-    public class SolmeTro : object, System.Runtime.Serialization.IExtensibleDataObject, System.ComponentModel.INotifyPropertyChanged {
+    public class SyncMenuItem : object, System.Runtime.Serialization.IExtensibleDataObject, System.ComponentModel.INotifyPropertyChanged {
         
         [System.NonSerializedAttribute()]
         private System.Runtime.Serialization.ExtensionDataObject extensionDataField;
@@ -63,7 +63,7 @@ namespace BelraTec.ContextMenu.RalleLinContextMenuService {
         private bool CheckedField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
-        private System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SolmeTro> ChildrenField;
+        private System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SyncMenuItem> ChildrenField;
         
         [System.Runtime.Serialization.OptionalFieldAttribute()]
         private string DisplayNameField;
@@ -111,7 +111,7 @@ namespace BelraTec.ContextMenu.RalleLinContextMenuService {
         }
         
         [System.Runtime.Serialization.DataMemberAttribute()]
-        public System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SolmeTro> Children {
+        public System.Collections.Generic.List<BelraTec.ContextMenu.RalleLinContextMenuService.SyncMenuItem> Children {
             get {
                 return this.ChildrenField;
             }
