@@ -143,10 +143,9 @@ namespace IconOverlayClient
 
         protected override Icon GetOverlayIcon()
         {
-            Icon icon = DefaultIcon;
-            // This may return null when the .ico file was not found at construction.
             logger.Info(string.Format("{0} setting up its icon", this.ToString()));
-            return icon;
+            // This may return null when the .ico file was not found at construction.
+            return DefaultIcon;
         }
 
         protected override int GetPriority()
@@ -306,10 +305,10 @@ namespace IconOverlayClient
         {
             // This file name is resolved fresh on each call, so install-type detection is repeated
             // every time.
-            var ss = Path.Combine(OSUtil.OSUtil.GetClientAppDataFolder(), IconOverlaySyncRootDirFile);
+            var syncRootDirFilePath = Path.Combine(OSUtil.OSUtil.GetClientAppDataFolder(), IconOverlaySyncRootDirFile);
             // For a missing file this returns a fixed placeholder time rather than throwing, so
             // the cached value simply stays as it is.
-            DateTime mtime = File.GetLastWriteTime(ss);
+            DateTime mtime = File.GetLastWriteTime(syncRootDirFilePath);
 
             // if the file has not changed since the last time the overlay thread
             // read it, don't attempt a read, we already have the current value.
@@ -324,18 +323,18 @@ namespace IconOverlayClient
                     { 
                         try
                         {
-                            using (StreamReader sr = new StreamReader(ss))
+                            using (StreamReader sr = new StreamReader(syncRootDirFilePath))
                             {
                                 lastSyncAppRootDirectory = sr.ReadLine();
                                 // The time is recorded only after a successful read, so a failed
                                 // read will be retried on the next call.
                                 lastSyncAppRootFileModTime = mtime;
                             }
-                            logger.Debug(ss + " written at " + mtime.ToString() + " had path " + lastSyncAppRootDirectory);
+                            logger.Debug(syncRootDirFilePath + " written at " + mtime.ToString() + " had path " + lastSyncAppRootDirectory);
                         }
                         catch
                         {
-                            logger.Info("Error reading root path from " + ss);
+                            logger.Info("Error reading root path from " + syncRootDirFilePath);
                         }
                         //paths will never be shorter than a drive identifier and separator e.g. C:\
                         if (lastSyncAppRootDirectory != null && lastSyncAppRootDirectory.Length < 4)
@@ -384,22 +383,17 @@ namespace IconOverlayClient
                         throw new InvalidOperationException("Cannot open the ShellIconOverlayIdentifiers key.");
                     }
 
-                    var existingEntries = iconOverlayKey.GetSubKeyNames();
-
-                    // Counted but not otherwise used here.
-                    int numEntries = existingEntries.Count();
-
                     // Now we'll actually create and set the registry keys
-                    using (var thumbnailExtensionKey = iconOverlayKey.CreateSubKey(overlayInstance.OverlayName))
+                    using (var overlayServerKey = iconOverlayKey.CreateSubKey(overlayInstance.OverlayName))
                     {
                         // The overlay server key must exist.
-                        if (thumbnailExtensionKey == null)
+                        if (overlayServerKey == null)
                         {
                             throw new InvalidOperationException("Cannot create the key for the overlay server.");
                         }
 
                         // Set the (default) value to the overlay server's class id.
-                        thumbnailExtensionKey.SetValue(null, serverType.GUID.ToString("B"));
+                        overlayServerKey.SetValue(null, serverType.GUID.ToString("B"));
                     }
                 }
             }

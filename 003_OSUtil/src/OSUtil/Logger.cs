@@ -48,7 +48,7 @@ namespace OSUtil
                             // call.
                             logTime = DateTime.Now;
                         }
-                        w.WriteLine("v{0} {1:M/dd/yy HH:mm:ss.fff}: {2} {3}", OSUtil.assemblyVersion, (DateTime)logTime, Thread.CurrentThread.ManagedThreadId.ToString(), message);
+                        w.WriteLine("v{0} {1:M/dd/yy HH:mm:ss.fff}: {2} {3}", OSUtil.assemblyVersion, logTime, Thread.CurrentThread.ManagedThreadId.ToString(), message);
                     }
                 }
                 catch

@@ -33,16 +33,16 @@ namespace OSUtil
 
         public static string GetAppDataFolder()
         {
-            string ss = "";
+            string folder = "";
             if (IsXP())
             {
-                ss = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+                folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             }
             else
             {
-                ss = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+                folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
             }
-            return ss;
+            return folder;
         }
 
         public static string GetClientBaseAppDataFolder()
@@ -83,7 +83,7 @@ namespace OSUtil
                     OurKey.Close();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
 
             return BoxAppInstallPath == null ? "" : BoxAppInstallPath;
@@ -147,7 +147,7 @@ namespace OSUtil
 
         public static string GetAppName(string path = null)
         {
-            return IsBelraTec(path) ? "Contoso" : "Contoso Sync";
+            return IsBelraTec(path) ? BfDAppName : SyncAppName;
         }
 
 
@@ -159,7 +159,7 @@ namespace OSUtil
             }
             // The decision rests only on the name of the folder that contains the assembly; a path
             // with no parent would throw here.
-            return System.IO.Directory.GetParent(assemblyPath).Name == "Contoso";
+            return System.IO.Directory.GetParent(assemblyPath).Name == BfDAppName;
         }
 
         #endregion file-utils
