@@ -178,8 +178,8 @@ namespace IconLogic
             lock (this.sqlLock)
             {
                 // Open connection
-                String connectionMarker = "URI=file:" + this.dbSysPath;
-                this.sqlConnection = new SQLiteConnection(connectionMarker);
+                String connectionString = "URI=file:" + this.dbSysPath;
+                this.sqlConnection = new SQLiteConnection(connectionString);
                 this.sqlConnection.Open();
 
                 this.GetAndCheckDBVersion();

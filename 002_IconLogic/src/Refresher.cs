@@ -107,7 +107,7 @@ namespace IconLogic
         private void RefreshExplorerForSinglePath(string sysPath)
         {
             // 5 | 12288 means a Unicode path with flush-no-wait.
-            notifier.NotifyItem((uint)(SHCNF_PATHW | SHCNF_FLUSHNOWAIT), sysPath);
+            notifier.NotifyItem(SHCNF_PATHW | SHCNF_FLUSHNOWAIT, sysPath);
         }
 
         public void RefreshExplorerIconsSynchronously()

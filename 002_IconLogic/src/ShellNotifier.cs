@@ -43,9 +43,8 @@ namespace IconLogic
 
         public void NotifyAll(bool synchronously)
         {
-            // The synchronous case ORs the SHCNE_UPDATEDIR value into the flags word, where 0x1000
-            // has the same bits as SHCNF_FLUSH, so the call waits for the shell.
-            SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_IDLIST | (uint)(synchronously ? SHCNE_UPDATEDIR : 0), System.IntPtr.Zero, System.IntPtr.Zero);
+            // The synchronous case adds SHCNF_FLUSH, so the call waits for the shell.
+            SHChangeNotify(SHCNE_ASSOCCHANGED, SHCNF_IDLIST | (synchronously ? SHCNF_FLUSH : 0), System.IntPtr.Zero, System.IntPtr.Zero);
         }
     }
 }
