@@ -24,7 +24,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// An item_status.db made from 002's schema, with its sync root folder beside it.
+    /// An item_status.db made from IconLogic's schema, with its sync root folder beside it.
     /// </summary>
     sealed class ItemStatusDb : IDisposable
     {
@@ -46,7 +46,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs 002's schema, copied beside the tests.
+        /// Runs IconLogic's schema, copied beside the tests.
         /// </summary>
         public void CreateTables()
         {
